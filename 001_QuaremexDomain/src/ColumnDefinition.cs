@@ -113,29 +113,3 @@ public sealed class ColumnDefinition
             },
         ];
 }
-
-public sealed class CostingSettings
-{
-    public string Currency { get; set; } = "₽";
-
-    public decimal LabourRate { get; set; } = 850m;
-
-    public decimal OverheadPercent { get; set; } = 18m;
-
-    public OverheadBase OverheadBase { get; set; } = OverheadBase.Labour;
-
-    public decimal MarkupPercent { get; set; } = 25m;
-
-    /// <summary>
-    /// Every property must be copied here. One left out resets to its default in the copy.
-    /// </summary>
-    public CostingSettings Clone() =>
-        new()
-        {
-            Currency = Currency,
-            LabourRate = LabourRate,
-            OverheadBase = OverheadBase,
-            OverheadPercent = OverheadPercent,
-            MarkupPercent = MarkupPercent
-        };
-}

@@ -8,7 +8,7 @@ public sealed class CostingSettings
     public string Currency { get; set; } = "₽";
     public decimal LabourRate { get; set; } = 850m;
     public decimal OverheadPercent { get; set; } = 18m;
-    public OverheadBase OverheadBase { get; set; }
+    public OverheadBase OverheadBase { get; set; } = OverheadBase.LabourOnly;
     public decimal MarkupPercent { get; set; } = 25m;
 
     public CostingSettings Clone() => new()

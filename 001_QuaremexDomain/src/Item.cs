@@ -62,7 +62,7 @@ public sealed class Item
     public bool CutFromStock { get; set; }
 
     /// <summary>
-    /// Kinds not listed, such as Operation, fall into OtherProducts.
+    /// Kinds not listed, such as Work, fall into OtherProducts.
     /// </summary>
     public EskdSection Section =>
         Kind switch

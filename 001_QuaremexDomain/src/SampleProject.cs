@@ -20,9 +20,9 @@ public static class SampleProject
         // Unit is positional before price, so "кг", 80m means a price of 80 per kg.
         var bar = Add(project, Strings.SampleCodeBar, Strings.SampleBar, ItemKind.Material, "кг", 80m);
         // Operations carry a time per unit instead of a price.
-        var machining = Add(project, Strings.SampleCodeMachining, Strings.SampleMachining, ItemKind.Operation, "ч", time: 1m);
+        var machining = Add(project, Strings.SampleCodeMachining, Strings.SampleMachining, ItemKind.Work, "ч", time: 1m);
         var sheet = Add(project, Strings.SampleCodeSheet, Strings.SampleSheet, ItemKind.Material, "кг", 64m);
-        var welding = Add(project, Strings.SampleCodeWelding, Strings.SampleWelding, ItemKind.Operation, "ч", time: 1m);
+        var welding = Add(project, Strings.SampleCodeWelding, Strings.SampleWelding, ItemKind.Work, "ч", time: 1m);
         var coupling = Add(project, Strings.SampleCodeCoupling, Strings.SampleCoupling, ItemKind.Purchased, price: 4300m);
         var paint = Add(project, Strings.SampleCodePaint, Strings.SamplePaint, ItemKind.Material, "кг", 400m);
         var boltGost = Add(project, Strings.SampleCodeBoltGost, Strings.SampleBoltGost, ItemKind.Standard, price: 12m);

@@ -5,6 +5,9 @@ using System.Linq;
 
 namespace Quaremex.Domain;
 
+/// <summary>Измеряемая величина: единицы разных величин друг в друга не переводятся.</summary>
+public enum UnitDimension { Count, Mass, Length, Area, Volume, Time }
+
 /// <summary>A unit that measures the same thing as others need only divide or multiply.</summary>
 public sealed record MeasurementUnit(
     string Code,

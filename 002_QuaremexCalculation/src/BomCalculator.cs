@@ -204,7 +204,7 @@ public sealed class BomCalculator
         }
 
         // Свёртки – последними: им нужны значения самой строки.
-        foreach (var column in ordered.Where(candidate => candidate.Aggregate == Aggregation.Sum))
+        foreach (var column in ordered.Where(candidate => candidate.Aggregate is Aggregation.Sum or Aggregation.Rollup))
         {
             // For an assembly, this replaces the own value with own plus children.
             ApplyRollup(row, column);
@@ -312,7 +312,7 @@ public sealed class BomCalculator
     private static bool NotApplicable(BomRow row, ColumnDefinition column) => column.Type switch
     {
         ColumnType.Time => row.Item.Kind == ItemKind.Assembly && row.Item.TimePerUnit is > 0,
-        ColumnType.Material => row.Item.Kind != ItemKind.Assembly,
+        ColumnType.Money => row.Item.Kind != ItemKind.Assembly,
         _ => false,
     };
 
@@ -376,7 +376,7 @@ public sealed class BomCalculator
             // Example: 7 names give 5 listed and a count of 2 more.
             var more = subjects.Count > 5 ? string.Format(CultureInfo.CurrentCulture, Resources.Strings.AndMore, subjects.Count - 5) : string.Empty;
             issues.Add(new Issue(
-                IssueKind.MissingValues,
+                IssueKind.MissingValue,
                 IssueSeverity.Warning,
                 string.Format(CultureInfo.CurrentCulture, Resources.Strings.MissingValues, column?.Name ?? columnKey, subjects.Count, sample, more),
                 column?.Name ?? columnKey));

@@ -47,13 +47,13 @@ public static class BomValidator
             // the members is only a warning, of the same kind.
             if (index.FindItem(group.BaseItemId) is null)
             {
-                issues.Add(new Issue(IssueKind.GroupWithoutBase, IssueSeverity.Error,
+                issues.Add(new Issue(IssueKind.BaseOutsideGroup, IssueSeverity.Error,
                                      string.Format(CultureInfo.CurrentCulture, Strings.GroupWithoutBase,
                                                    group.Name), group.Name));
             }
             else if (!group.Contains(group.BaseItemId))
             {
-                issues.Add(new Issue(IssueKind.GroupWithoutBase, IssueSeverity.Warning,
+                issues.Add(new Issue(IssueKind.BaseOutsideGroup, IssueSeverity.Warning,
                                      string.Format(CultureInfo.CurrentCulture, Strings.GroupBaseNotMember,
                                                    group.Name), group.Name));
             }

@@ -73,7 +73,7 @@ public static class CostCalculator
         var direct = materials + purchased + labourCost;
         // Example: labour 200, direct 1000, 15%. The labour base gives 30 and the direct base
         // gives 150.
-        var overhead = (costing.OverheadBase == OverheadBase.Labour ? labourCost : direct)
+        var overhead = (costing.OverheadBase == OverheadBase.LabourOnly ? labourCost : direct)
                      * costing.OverheadPercent / 100m;
         var cost = direct + overhead;
         // Markup applies to cost including overhead. Cost 1150 at 20% gives 230, for a price of

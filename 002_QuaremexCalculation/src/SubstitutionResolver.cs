@@ -113,14 +113,14 @@ public static class SubstitutionResolver
 
         return group.Rule switch
         {
-            SubstitutionRule.MinimumInclusionCost => members
+            SubstitutionRule.MinimumPrice => members
                 .Where(pair => pair.Item!.Price is not null)
                 .OrderBy(pair => pair.Item!.Price!.Value * pair.Member.Factor)
                 .ThenBy(pair => pair.Member.Priority)
                 .Select(pair => pair.Item)
                 .FirstOrDefault(),
 
-            SubstitutionRule.MinimumPriority => members
+            SubstitutionRule.Priority => members
                 .OrderBy(pair => pair.Member.Priority)
                 .Select(pair => pair.Item)
                 .FirstOrDefault(),

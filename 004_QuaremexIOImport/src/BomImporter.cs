@@ -211,7 +211,7 @@ public static class BomImporter
             var text = Cell(row, mapping.Index);
             // Numeric cells go to Values and other non-blank text to Texts. Blank cells change
             // neither.
-            if (NumberText.TryParse(text, ref number))
+            if (NumberText.TryParse(text, out number))
                 item.Values[mapping.ColumnKey!] = number;
             else if (text.Trim().Length > 0)
                 item.Texts[mapping.ColumnKey!] = text.Trim();

@@ -49,8 +49,8 @@ public static class ColumnDetector
         // Only outline and numbering plans reserve Column here, and a negative value means the
         // plan names no column, so nothing is reserved.
         if (plan.Mode is
-            HierarchyMode.OutlineLevel or
-            HierarchyMode.Numbering &&
+            HierarchyMode.LevelColumn or
+            HierarchyMode.OutlineNumber &&
             plan.Column >= 0)
         {
             structural.Add(plan.Column);

@@ -93,6 +93,15 @@ namespace Quaremex.Domain.Resources {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to New BOM project.
+        /// </summary>
+        internal static string NewProject {
+            get {
+                return ResourceManager.GetString("NewProject", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Bar.
         /// </summary>
         internal static string SampleBar {

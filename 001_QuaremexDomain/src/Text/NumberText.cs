@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Quaremex.Domain.Text;
 
@@ -31,7 +32,16 @@ public static partial class NumberText
     /// </summary>
     public static decimal? ParseOrNull(string? text) => TryParse(text, out var value) ? value : null;
 
+    /// <summary>
+    /// Убирает пробелы, в том числе неразрывные, которыми отделяют разряды: «1 234,5» даёт «1234,5».
+    /// </summary>
+    private static string Clean(string text) => Spaces().Replace(text, string.Empty);
+
     /// <summary>Округление от нуля и запись с разделителями текущей культуры.</summary>
     public static string Format(decimal value, int precision)
         => Math.Round(value, precision, MidpointRounding.AwayFromZero).ToString($"N{precision}", CultureInfo.CurrentCulture);
+
+    // \s covers the non-breaking (U+00A0) and narrow (U+202F) spaces as well.
+    [GeneratedRegex(@"\s+")]
+    private static partial Regex Spaces();
 }

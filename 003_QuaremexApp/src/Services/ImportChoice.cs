@@ -3,7 +3,7 @@ using Quaremex.IO.Import;
 namespace Quaremex.App.Services;
 
 /// <summary>
-/// What <see cref="IImportPicker"/> returns — the sheet, its header row, the
+/// What <see cref="IShellServices.ShowImportWizardAsync"/> returns — the sheet, its header row, the
 /// hierarchy and the column mappings chosen.
 /// </summary>
 public sealed record ImportChoice(

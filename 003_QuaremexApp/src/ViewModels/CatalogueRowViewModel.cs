@@ -13,7 +13,7 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
     private readonly MainWindowViewModel owner;
     private bool loading;
 
-    public CatalogueRowViewModel(MainWindowViewModel owner, Item item)
+    public CatalogueRowViewModel(MainWindowViewModel owner, Item item, int places)
     {
         this.owner = owner;
         Item = item;
@@ -27,19 +27,18 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
         Price = item.Price;
         TimePerUnit = item.TimePerUnit;
         Note = item.Note;
-        GroupName = item.Group;
-        // Places has no change handler, so it only shows the item's denominator and is never
-        // written back.
-        Places = item.Denominator.Places;
+        // Places has no change handler, so it only shows how many places use the item and is
+        // never written back.
+        Places = places;
         loading = false;
     }
 
     public Item Item { get; }
 
-    public ObservableCollection<string> UnitCodes { get; }
+    public ObservableCollection<string> UnitCodes { get; } = new(Units.Codes);
 
     public IReadOnlyList<ItemKind> Kinds { get; } =
-        [ItemKind.Product, ItemKind.Component];
+        Enum.GetValues<ItemKind>();
 
     [ObservableProperty]
     private string code = string.Empty;

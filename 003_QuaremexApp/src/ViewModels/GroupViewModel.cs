@@ -17,7 +17,7 @@ public sealed partial class GroupViewModel : ObservableObject
     private SubstitutionRule rule;
 
     public IReadOnlyList<SubstitutionRule> Rules { get; } =
-        [SubstitutionRule.Manual, SubstitutionRule.Cheapest, SubstitutionRule.Priority];
+        [SubstitutionRule.Base, SubstitutionRule.MinimumPrice, SubstitutionRule.Priority];
 
     [ObservableProperty]
     private string name = string.Empty;

@@ -74,7 +74,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
     /// formatting, so index 3 always gives "col3".
     /// </summary>
     private static string? KeyFor(MappingRowViewModel row) =>
-        row.Field == ImportField.Attribute ? "col" + row.Index.ToString(CultureInfo.InvariantCulture) : null;
+        row.Field == ImportField.Custom ? "col" + row.Index.ToString(CultureInfo.InvariantCulture) : null;
 
     public ImportWizardViewModel(string fileName, IReadOnlyList<TableSheet> sheets)
     {

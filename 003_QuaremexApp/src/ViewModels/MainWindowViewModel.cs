@@ -375,7 +375,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	[RelayCommand]
 	private void AddCatalogueItem()
 	{
-		var item = new Item { Name = Strings.NewItem, Kind = ItemKind.Raw };
+		var item = new Item { Name = Strings.NewItem, Kind = ItemKind.Material };
 		Project.Items.Add(item);
 		MarkTouched();
 		Recalculate();
@@ -539,7 +539,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	{
 		RememberDeletion(null);
 		Project = new BomProject { Name = Strings.NewProject };
-		var root = new Item { Name = Strings.DefaultProductName, Kind = ItemKind.Product };
+		var root = new Item { Name = Strings.DefaultProductName, Kind = ItemKind.Assembly };
 		Project.Items.Add(root);
 		Project.PinnedRoots.Add(root.Id);
 		ProjectPath = null;
