@@ -5,7 +5,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using PkUtils.UI.Controls;
+using TalneTra.UI.Controls;
 using Quaremex.App.Services;
 
 namespace Quaremex.App

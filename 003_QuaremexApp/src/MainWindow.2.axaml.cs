@@ -5,7 +5,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using PkUtils.UI.Controls;
+using TalneTra.UI.Controls;
 using Quaremex.App.Converters;
 using Quaremex.App.Resources;
 using Quaremex.App.Services;
@@ -20,7 +20,7 @@ public partial class MainWindow : Window, IShellServices
     /// Tree row: indented disclosure toggle, accent-coloured icon
     /// and the node name.
     /// </summary>
-    private static readonly IDataTemplate TreeNodeTemplate = new FuncDataTemplate<object>((_, _) =>
+    internal static readonly IDataTemplate TreeNodeTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         // Each call builds fresh controls, so this one static template serves every row.
         var row = new StackPanel
@@ -29,7 +29,7 @@ public partial class MainWindow : Window, IShellServices
             Spacing = 2,
         };
         // Indentation comes from the item, so depth is decided outside this template.
-        row.Bind(Layoutable.MarginProperty, new Binding("IndentMargin"));
+        row.Bind(Layoutable.MarginProperty, new Binding("Indent"));
 
         var disclosure = new ToggleButton
         {
@@ -51,7 +51,7 @@ public partial class MainWindow : Window, IShellServices
             Width = 16,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        icon.Bind(TextBlock.TextProperty, new Binding("Icon"));
+        icon.Bind(TextBlock.TextProperty, new Binding("Marker"));
         // Resolved from the icon's place in the tree and followed, so a changed UiAccentBrush
         // recolours it.
         icon.Bind(TextBlock.ForegroundProperty, icon.GetResourceObservable("UiAccentBrush"));
@@ -70,7 +70,7 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// In-place name editor; commits when the box loses focus.
     /// </summary>
-    private static readonly IDataTemplate NameEditTemplate = new FuncDataTemplate<object>((_, _) =>
+    internal static readonly IDataTemplate NameEditTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var box = new TextBox();
         // Typing alone never updates Name; the value is pushed only when focus leaves the box.
@@ -85,23 +85,23 @@ public partial class MainWindow : Window, IShellServices
     /// Duplicate / delete actions for a usage row, wired to the
     /// window's view-model commands.
     /// </summary>
-    private static readonly IDataTemplate UsageActionsTemplate = new FuncDataTemplate<object>((_, _) =>
+    internal static readonly IDataTemplate UsageActionsTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var actions = new RowActions
         {
             DuplicateLabel = Strings.DuplicateUsage,
             DeleteLabel = Strings.DeleteUsage,
         };
-        actions.Bind(Visual.IsVisibleProperty, new Binding("IsUsage"));
+        actions.Bind(Visual.IsVisibleProperty, new Binding("CanEdit"));
         // An empty path hands the row's own item to the actions.
         actions.Bind(RowActions.ItemProperty, new Binding());
         // The row's DataContext is the item, so the commands are read from the enclosing Window's
         // DataContext.
-        actions.Bind(RowActions.DuplicateCommandProperty, new Binding("DataContext.DuplicateUsageCommand")
+        actions.Bind(RowActions.DuplicateCommandProperty, new Binding("DataContext.DuplicateStructureRowCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) },
         });
-        actions.Bind(RowActions.DeleteCommandProperty, new Binding("DataContext.DeleteUsageCommand")
+        actions.Bind(RowActions.DeleteCommandProperty, new Binding("DataContext.DeleteStructureRowCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) },
         });
@@ -111,7 +111,7 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// Read-only unit display.
     /// </summary>
-    private static readonly IDataTemplate UnitTemplate = new FuncDataTemplate<object>((_, _) =>
+    internal static readonly IDataTemplate UnitTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var text = new TextBlock
         {
@@ -128,10 +128,10 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// Unit picker; each entry is shown through the unit converter.
     /// </summary>
-    private static readonly IDataTemplate UnitEditTemplate = new FuncDataTemplate<object>((_, _) =>
+    internal static readonly IDataTemplate UnitEditTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var combo = new ComboBox();
-        combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("AvailableUnits"));
+        combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("UnitCodes"));
         // The selection shows only when Unit equals one of the AvailableUnits entries.
         combo.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Unit"));
         // Only string items match this template.

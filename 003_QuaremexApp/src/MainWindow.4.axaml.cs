@@ -5,12 +5,20 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Quaremex.App.ViewModels;
 using Quaremex.Domain;
+using ColumnDefinition = Avalonia.Controls.ColumnDefinition;
 
 namespace Quaremex.App;
 
 public partial class MainWindow : Window, Services.IShellServices
 {
+    // The templates the window's lists and grids name: the variant picker of the scenario's
+    // group choices, the cost lines and the notes (where-used and remarks).
+    internal static readonly IDataTemplate ItemPickerTemplate = new FuncDataTemplate<ChoiceViewModel>((_, _) => BuildItemPicker());
+    internal static readonly IDataTemplate LabelValueTemplate = new FuncDataTemplate<CostLine>((_, _) => BuildLabelValueRow());
+    internal static readonly IDataTemplate NoteTemplate = new FuncDataTemplate<string>((_, _) => BuildNoteLine());
+
     // Item picker: a stretched combo bound to the item list and the current
     // selection, each entry shown by its name.
     private static ComboBox BuildItemPicker()
@@ -22,9 +30,9 @@ public partial class MainWindow : Window, Services.IShellServices
             ItemTemplate = new FuncDataTemplate<Item>((_, _) => BuildItemPickerEntry())
         };
         // Both paths resolve against the DataContext the combo inherits, so that context must
-        // expose Items and SelectedItem.
-        combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
-        combo.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedItem"));
+        // expose Variants and Selected.
+        combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("Variants"));
+        combo.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Selected"));
         return combo;
     }
 

@@ -81,6 +81,10 @@ public partial class MainWindow : Window, IShellServices
         }
     }
 
+    /// <summary>The row container (a DataGridRow or a ListBoxItem) holding the visual, or null outside a row.</summary>
+    private static T? Row<T>(Visual? source) where T : Visual
+        => source as T ?? source?.FindAncestorOfType<T>();
+
     private void RebuildValueColumns()
     {
         var grid = this.FindControl<DataGrid>("StructureGrid");

@@ -34,7 +34,7 @@ public static class LanguageMenu
             {
                 if (code == Saved(settingsDirectory)) return;
                 Directory.CreateDirectory(settingsDirectory);
-                await File.WriteAllTextAsync(Path.Combine(settingsDirectory, FileName), code);
+                File.WriteAllText(Path.Combine(settingsDirectory, FileName), code);
                 await onChanged();
             };
             menu.Items.Add(item);

@@ -78,7 +78,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the assembly is nested too deeply.
+    ///   Looks up a localized string similar to {1}: the assembly is nested too deeply (over {0} levels).
     /// </summary>
     internal static string DepthExceeded {
         get {
@@ -96,7 +96,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the item is included more than once in the assembly.
+    ///   Looks up a localized string similar to {0}: the item is included more than once in the assembly {1}.
     /// </summary>
     internal static string DuplicateInAssembly {
         get {
@@ -204,7 +204,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the base item is not a member of the group.
+    ///   Looks up a localized string similar to {0}: the base item is not a member of the group.
     /// </summary>
     internal static string GroupBaseNotMember {
         get {
@@ -213,7 +213,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the group is empty.
+    ///   Looks up a localized string similar to {0}: the group is empty.
     /// </summary>
     internal static string GroupEmpty {
         get {
@@ -222,7 +222,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to a group position points to a deleted item.
+    ///   Looks up a localized string similar to {0}: a group position points to a deleted item.
     /// </summary>
     internal static string GroupMissingItem {
         get {
@@ -231,7 +231,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the group has no base item.
+    ///   Looks up a localized string similar to {0}: the group has no base item.
     /// </summary>
     internal static string GroupWithoutBase {
         get {
@@ -240,7 +240,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to units are not compatible for summation.
+    ///   Looks up a localized string similar to {0}: units are not compatible for summation ({1}, {2}).
     /// </summary>
     internal static string IncompatibleUnits {
         get {
@@ -249,7 +249,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the formula references an empty value.
+    ///   Looks up a localized string similar to {0}: the formula references an empty value ({1}): {2} {3}.
     /// </summary>
     internal static string MissingValues {
         get {
@@ -276,7 +276,7 @@ internal partial class Strings {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to the row has no item.
+    ///   Looks up a localized string similar to {0}: the row has no item.
     /// </summary>
     internal static string RowWithoutItem {
         get {

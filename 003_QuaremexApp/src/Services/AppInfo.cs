@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Reflection;
 
-using PkUtils.Platform.Support;
+using TalneTra.Platform.Support;
 
 using Quaremex.App.Resources;
 using Quaremex.IO.Projects;

@@ -719,8 +719,9 @@ public sealed partial class MainWindowViewModel : ObservableObject
 
 		foreach (var row in sheet.Rows)
 		{
-			// Only the first cell of each line is read; blank lines are skipped and not counted.
-			var line = row.Count > 0 ? row[0] : string.Empty;
+			// The cells go back together as tab columns for LineParser; blank lines are skipped and
+			// not counted.
+			var line = string.Join('\t', row);
 			if (string.IsNullOrWhiteSpace(line))
 				continue;
 

@@ -3,7 +3,7 @@ using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using PkUtils.Platform.Updates;
+using TalneTra.Platform.Updates;
 
 using Quaremex.App.Resources;
 using Quaremex.App.Services;
@@ -110,7 +110,7 @@ public sealed partial class UpdatesViewModel : ObservableObject
     /// One client for every instance, built once with the program's name and version.
     /// </summary>
     private static readonly System.Net.Http.HttpClient Web =
-        PkUtilsSite.CreateClient("Quaremex", AppInfo.Version);
+        TalneTraSite.CreateClient("Quaremex", AppInfo.Version);
 
     private readonly ProgramUpdater updater;
 
