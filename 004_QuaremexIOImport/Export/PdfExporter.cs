@@ -21,8 +21,8 @@ public static class PdfExporter
         pages.Section(title, Res.PdfSpecification);
         pages.Table(
             [
-                new(Res.HeaderCode, 1.3), new(Res.HeaderName, 3), new(Res.HeaderKind, 1.2),
-                new(Res.HeaderQuantity, 0.8, true), new(Res.HeaderUnit, 0.6), new(Res.HeaderRequired, 0.9, true),
+                new(Res.HeaderCode, 1.3), new(Res.HeaderName, 3), new(Res.HeaderKind, 1.5),
+                new(Res.HeaderQuantity, 0.8, true), new(Res.HeaderUnit, 0.8), new(Res.HeaderRequired, 1.1, true),
                 new(Res.HeaderUsed, 1.8), .. values.Select(column => new Column(ExportModel.ColumnName(column), 1, true)),
             ],
             result.Rows.Select(row => (Cells: (IReadOnlyList<string>)
@@ -36,8 +36,8 @@ public static class PdfExporter
         pages.Section(title, Res.SheetSummary);
         pages.Table(
             [
-                new(Res.HeaderCode, 1.3), new(Res.HeaderName, 3), new(Res.HeaderKind, 1.2), new(Res.HeaderRequired, 0.9, true),
-                new(Res.HeaderUnit, 0.6), new(Res.HeaderPrice, 1, true), new(Res.HeaderAmount, 1.1, true), new(Res.HeaderPlaces, 0.6, true),
+                new(Res.HeaderCode, 1.3), new(Res.HeaderName, 3), new(Res.HeaderKind, 1.5), new(Res.HeaderRequired, 1.1, true),
+                new(Res.HeaderUnit, 0.8), new(Res.HeaderPrice, 1, true), new(Res.HeaderAmount, 1.1, true), new(Res.HeaderPlaces, 0.6, true),
                 .. columns.Select(column => new Column(ExportModel.ColumnName(column), 1, true)),
             ],
             result.Summary.Select(row => (Cells: (IReadOnlyList<string>)
