@@ -15,6 +15,9 @@ public partial class ImportWindow : Window
 {
     private readonly ImportWizardViewModel viewModel;
 
+    /// <summary>The XAML loader wants a public parameterless constructor; the wizard then has no sheets.</summary>
+    public ImportWindow() : this(string.Empty, []) { }
+
     public ImportWindow(string fileName, IReadOnlyList<TableSheet> sheets)
     {
         InitializeComponent();

@@ -20,7 +20,7 @@ public partial class MainWindow : Window, IShellServices
     /// Tree row: indented disclosure toggle, accent-coloured icon
     /// and the node name.
     /// </summary>
-    internal static readonly IDataTemplate TreeNodeTemplate = new FuncDataTemplate<object>((_, _) =>
+    public static readonly IDataTemplate TreeNodeTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         // Each call builds fresh controls, so this one static template serves every row.
         var row = new StackPanel
@@ -70,7 +70,7 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// In-place name editor; commits when the box loses focus.
     /// </summary>
-    internal static readonly IDataTemplate NameEditTemplate = new FuncDataTemplate<object>((_, _) =>
+    public static readonly IDataTemplate NameEditTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var box = new TextBox();
         // Typing alone never updates Name; the value is pushed only when focus leaves the box.
@@ -78,6 +78,8 @@ public partial class MainWindow : Window, IShellServices
         {
             UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
         });
+        // The whole name is selected when editing begins, so typing replaces it.
+        box.GotFocus += (_, _) => box.SelectAll();
         return box;
     });
 
@@ -85,7 +87,7 @@ public partial class MainWindow : Window, IShellServices
     /// Duplicate / delete actions for a usage row, wired to the
     /// window's view-model commands.
     /// </summary>
-    internal static readonly IDataTemplate UsageActionsTemplate = new FuncDataTemplate<object>((_, _) =>
+    public static readonly IDataTemplate UsageActionsTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var actions = new RowActions
         {
@@ -111,7 +113,7 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// Read-only unit display.
     /// </summary>
-    internal static readonly IDataTemplate UnitTemplate = new FuncDataTemplate<object>((_, _) =>
+    public static readonly IDataTemplate UnitTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var text = new TextBlock
         {
@@ -128,7 +130,7 @@ public partial class MainWindow : Window, IShellServices
     /// <summary>
     /// Unit picker; each entry is shown through the unit converter.
     /// </summary>
-    internal static readonly IDataTemplate UnitEditTemplate = new FuncDataTemplate<object>((_, _) =>
+    public static readonly IDataTemplate UnitEditTemplate = new FuncDataTemplate<object>((_, _) =>
     {
         var combo = new ComboBox();
         combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("UnitCodes"));

@@ -15,9 +15,9 @@ public partial class MainWindow : Window, Services.IShellServices
 {
     // The templates the window's lists and grids name: the variant picker of the scenario's
     // group choices, the cost lines and the notes (where-used and remarks).
-    internal static readonly IDataTemplate ItemPickerTemplate = new FuncDataTemplate<ChoiceViewModel>((_, _) => BuildItemPicker());
-    internal static readonly IDataTemplate LabelValueTemplate = new FuncDataTemplate<CostLine>((_, _) => BuildLabelValueRow());
-    internal static readonly IDataTemplate NoteTemplate = new FuncDataTemplate<string>((_, _) => BuildNoteLine());
+    public static readonly IDataTemplate ItemPickerTemplate = new FuncDataTemplate<ChoiceViewModel>((_, _) => BuildItemPicker());
+    public static readonly IDataTemplate LabelValueTemplate = new FuncDataTemplate<CostLine>((_, _) => BuildLabelValueRow());
+    public static readonly IDataTemplate NoteTemplate = new FuncDataTemplate<string>((_, _) => BuildNoteLine());
 
     // Item picker: a stretched combo bound to the item list and the current
     // selection, each entry shown by its name.

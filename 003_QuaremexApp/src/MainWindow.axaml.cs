@@ -96,8 +96,9 @@ public partial class MainWindow : Window, IShellServices
         foreach (var column in grid.Columns.Where(column => column.Tag is string).ToList())
             grid.Columns.Remove(column);
 
+        // Inserted before the last column, so the row actions stay at the end.
         foreach (var definition in viewModel.Project.Columns.Where(definition => definition.ShowInTree))
-            grid.Columns.Add(new DataGridTextColumn
+            grid.Columns.Insert(grid.Columns.Count - 1, new DataGridTextColumn
             {
                 Header = definition.Name,
                 Width = new DataGridLength(105),
@@ -112,7 +113,7 @@ public partial class MainWindow : Window, IShellServices
     protected override void OnKeyDown(KeyEventArgs e)
     {
         // F1 opens help from anywhere in the window.
-        // Ctrl+Z outside text boxes undoes the last deletion.
+        // Ctrl+Z outside text boxes undoes the last deletion; Ctrl+V there pastes rows.
         var source = e.Source as Visual;
         // The source can be a part inside a TextBox template, so ancestors are checked too. While
         // typing, Ctrl+Z is left to the text box's own undo.
@@ -121,6 +122,15 @@ public partial class MainWindow : Window, IShellServices
         if (!typing && e.Key == Key.Z && e.KeyModifiers == KeyModifiers.Control && viewModel.CanUndoDelete)
         {
             viewModel.UndoDeleteCommand.Execute(null);
+            e.Handled = true;
+            return;
+        }
+
+        // Ctrl+V pastes rows only outside text boxes, which paste the text themselves. It is not a
+        // window key binding, because key bindings run before the focused text box sees the key.
+        if (!typing && e.Key == Key.V && e.KeyModifiers == KeyModifiers.Control)
+        {
+            viewModel.PasteCommand.Execute(null);
             e.Handled = true;
             return;
         }

@@ -24,7 +24,7 @@ public sealed class SessionStore(string directory)
 
     /// <summary>The user's settings folder for this program.</summary>
     public static SessionStore Default { get; } = new(Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quaremex"));
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Quaremex"));
 
     public string Directory { get; } = directory;
 

@@ -1,5 +1,7 @@
 using System.Globalization;
 
+using Serilog;
+
 using Quaremex.App.Resources;
 using Quaremex.IO.Projects;
 
