@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using TalneTra;
 using TalneTra.Platform.Support;
@@ -97,7 +98,7 @@ public sealed class TalneTraTests : IDisposable
         Assert.Equal(UpdateError.Unreachable, error.Error);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void LanguageMenu_SavesTheChoice_AppliedAtTheNextStart()
     {
         var changes = 0;
