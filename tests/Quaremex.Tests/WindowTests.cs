@@ -56,3 +56,28 @@ public sealed class WindowTests
         Assert.True(names.Count > 3);
     }
 }
+
+/// <summary>
+/// Answers the dialogs a job asks for, for jobs whose dialogs a test cannot answer through the
+/// window: the next file to open or save, the wizard's choice, the answer to a question.
+/// </summary>
+public sealed class TestShell : Quaremex.App.Services.IShellServices
+{
+    public string? Clipboard { get; set; }
+    public Queue<string?> Files { get; } = new();
+    public Func<IReadOnlyList<Quaremex.IO.Import.TableSheet>, Quaremex.App.Services.ImportChoice?>? Wizard { get; set; }
+    public bool Answer { get; set; } = true;
+    public List<string> Messages { get; } = [];
+    public List<string> Revealed { get; } = [];
+    public string? Restarted { get; private set; }
+
+    public Task<string?> ReadClipboardTextAsync() => Task.FromResult(Clipboard);
+    public Task WriteClipboardTextAsync(string text) { Clipboard = text; return Task.CompletedTask; }
+    public Task<string?> PickFileToOpenAsync(string title, IReadOnlyList<Quaremex.App.Services.FileFilter> filters) => Task.FromResult(Files.Dequeue());
+    public Task<string?> PickFileToSaveAsync(string title, string suggestedName, IReadOnlyList<Quaremex.App.Services.FileFilter> filters) => Task.FromResult(Files.Dequeue());
+    public Task<Quaremex.App.Services.ImportChoice?> ShowImportWizardAsync(string fileName, IReadOnlyList<Quaremex.IO.Import.TableSheet> sheets) => Task.FromResult(Wizard?.Invoke(sheets));
+    public Task<bool> ConfirmAsync(string title, string message) { Messages.Add(message); return Task.FromResult(Answer); }
+    public Task ShowMessageAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
+    public void Restart(string executable) => Restarted = executable;
+    public void RevealFile(string path) => Revealed.Add(path);
+}
