@@ -55,6 +55,7 @@ public static class BomImporter
         var productRow = request.RootId == null ? SingleProductRow(levels) : null;
         var parents = new Dictionary<int, Guid>();
         Guid rootId;
+        Item? root = null;
 
         // A RootId that is not in the project falls through to a new titled root, because
         // productRow is null whenever RootId is set.
@@ -65,8 +66,7 @@ public static class BomImporter
         }
         else if (productRow is null)
         {
-            var root = new Item { Name = request.RootName, Kind = ItemKind.Assembly, Unit = "шт" };
-            project.Items.Add(root);
+            root = new Item { Name = request.RootName, Kind = ItemKind.Assembly, Unit = "шт" };
             rootId = root.Id;
             parents[0] = rootId;
         }
@@ -120,6 +120,11 @@ public static class BomImporter
             foreach (var key in parents.Keys.Where(key => key > level + 1).ToList())
                 parents.Remove(key);
         }
+
+        // The titled root joins the catalogue after the rows, so a row named like the file is not
+        // matched to it by name and made its own child.
+        if (root is not null)
+            project.Items.Insert(itemsBefore, root);
 
         // Counts are differences, so with a Target only new entities count. Updated items do not.
         return new ImportResult(project, rootId, project.Items.Count - itemsBefore, project.Usages.Count - usagesBefore, notes);

@@ -135,7 +135,7 @@ public sealed class TalneTraTests : IDisposable
     private ProgramUpdater Updater(string running) =>
         new("quaremex", running, TalneTraSite.CreateClient("Quaremex", running), Path.Combine(root, "updates"));
 
-    private void Publish(string version, byte[] zip, string? sha256 = null)
+    internal void Publish(string version, byte[] zip, string? sha256 = null)
     {
         var folder = Directory.CreateDirectory(Path.Combine(root, "site", "quaremex")).FullName;
         File.WriteAllBytes(Path.Combine(folder, "quaremex.zip"), zip);
@@ -144,7 +144,7 @@ public sealed class TalneTraTests : IDisposable
             """);
     }
 
-    private static byte[] Zip()
+    internal static byte[] Zip()
     {
         using var stream = new MemoryStream();
         using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))

@@ -65,6 +65,7 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
     private string groupName = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(PlacesText))]
     private int places;
 
     /// <summary>

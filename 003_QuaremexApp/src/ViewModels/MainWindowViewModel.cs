@@ -155,10 +155,11 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		rowsByPath.Clear();
 		collapsedPaths.Clear();
 		visiblePaths = [];
+		// Recalculate sets Status to the remark count, so the restored message comes after it.
+		Recalculate();
 		Status = state.ProjectPath is null
 			? Strings.RestoredUnsaved
 			: string.Format(CultureInfo.CurrentCulture, Strings.RestoredFile, Path.GetFileName(state.ProjectPath));
-		Recalculate();
 
 		// The caption must say what is open; the thing being opened is not known until
 		// the session has been read.
@@ -317,6 +318,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		MoveCollapsedPaths(moved, target);
 		MarkTouched();
 		Recalculate();
+		// The moved row has a new path, so it is selected again there for the next Alt+arrow.
+		SelectedRow = rowsByPath.GetValueOrDefault(target);
 	}
 
 	[RelayCommand]
@@ -343,6 +346,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		MoveCollapsedPaths(moved, target);
 		MarkTouched();
 		Recalculate();
+		// The moved row has a new path, so it is selected again there for the next Alt+arrow.
+		SelectedRow = rowsByPath.GetValueOrDefault(target);
 	}
 
 	/// <summary>
@@ -889,6 +894,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	private void ApplyResult()
 	{
 		RebuildTree();
+		// The selected row may now use another item or sit elsewhere, so its places are read again.
+		OnSelectedRowChanged(SelectedRow);
 		RebuildCatalogue();
 		RebuildGroups();
 		RebuildScenario();
@@ -941,6 +948,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		}
 
 		visiblePaths = nextVisiblePaths;
+		// Clearing the rows clears the grid's selection too, so the selected path is taken first.
+		var selectedPath = SelectedRow?.Path;
 		TreeRows.Clear();
 		// Cached view models are kept only for paths that remain visible. Rows inside a subtree
 		// that has just collapsed are dropped and created afresh when it opens again.
@@ -968,6 +977,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 				TreeRows.Add(row);
 			}
 		}
+		SelectedRow = selectedPath is { } kept ? rowsByPath.GetValueOrDefault(kept) : null;
 	}
 
 	private void Collect(
