@@ -36,7 +36,7 @@ public sealed class FileJobTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task SaveNewOpen_GivesTheProjectBack_AndABrokenFileOnlyGivesAMessage()
+    public async Task SaveNewOpen_GivesTheProjectBack_AndAFailedSaveAsOrABrokenFileOnlyGivesAMessage()
     {
         var (model, shell) = Start();
         var names = model.Project.Items.Select(item => item.Name).ToList();
@@ -46,6 +46,10 @@ public sealed class FileJobTests : IDisposable
         model.Batch = 7;
         // The project knows its file now, so Save asks for none (the empty queue would throw).
         await model.SaveProjectCommand.ExecuteAsync(null);
+        // A Save As that cannot write keeps the file the project had.
+        shell.Files.Enqueue(Path.Combine(folder, "missing", "other.quaremex"));
+        await model.SaveProjectAsCommand.ExecuteAsync(null);
+        Assert.Equal(path, model.ProjectPath);
         model.NewProjectCommand.Execute(null);
         Assert.Single(model.Project.Items);
 

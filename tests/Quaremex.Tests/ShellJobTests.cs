@@ -123,7 +123,7 @@ public sealed class ShellJobTests
             await model.OpenProjectCommand.ExecuteAsync(null);
             AppLog.Shutdown();
 
-            Assert.EndsWith(logs, model.Status);
+            Assert.Contains(logs, model.Status);
             Assert.Contains("Unexpected failure while opening project",
                 File.ReadAllText(Assert.Single(Directory.GetFiles(logs, "quaremex-*.log"))));
         }

@@ -619,13 +619,14 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		if (path is null)
 			return;
 
-		await WriteProjectAsync(path);
+		if (!await WriteProjectAsync(path))
+			return;
 		ProjectPath = path;
 		OnPropertyChanged(nameof(Title));
 		OnPropertyChanged(nameof(ProjectCaption));
 	}
 
-	private async Task WriteProjectAsync(string path)
+	private async Task<bool> WriteProjectAsync(string path)
 	{
 		try
 		{
@@ -633,6 +634,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 			IsSampleProject = false;
 			Status = string.Format(CultureInfo.CurrentCulture, Strings.Saved, Path.GetFileName(path));
 			Services.AppLog.Information("Saved project {Path}", path);
+			return true;
 		}
 		catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
 		{
@@ -644,6 +646,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 			Services.AppLog.Error(ex, "Unexpected failure while saving project {Path}", path);
 			Status = Services.AppLog.UnexpectedMessage(ex);
 		}
+		return false;
 	}
 
 	/// <summary>A full save of where the work stands, so that closing the program costs nothing.</summary>
