@@ -53,8 +53,8 @@ public static class Units
         new(Code: "л", Name: "литр", Dimension: UnitDimension.Volume, FactorToBase: 1m),
         new(Code: "м3", Name: "кубический метр", Dimension: UnitDimension.Volume, FactorToBase: 1000m),
 
-        new(Code: "ч", Name: "час", Dimension: UnitDimension.Time, FactorToBase: 1m),
-        new(Code: "мин", Name: "минута", Dimension: UnitDimension.Time, FactorToBase: 1m / 60m),
+        new(Code: "ч", Name: "час", Dimension: UnitDimension.Time, FactorToBase: 60m),
+        new(Code: "мин", Name: "минута", Dimension: UnitDimension.Time, FactorToBase: 1m),
     ];
 
     /// <summary>

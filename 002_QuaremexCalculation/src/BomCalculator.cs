@@ -312,7 +312,7 @@ public sealed class BomCalculator
     private static bool NotApplicable(BomRow row, ColumnDefinition column) => column.Type switch
     {
         ColumnType.Time => row.Item.Kind == ItemKind.Assembly && row.Item.TimePerUnit is > 0,
-        ColumnType.Money => row.Item.Kind != ItemKind.Assembly,
+        ColumnType.Money => row.Item.Kind is ItemKind.Assembly or ItemKind.Work,
         _ => false,
     };
 

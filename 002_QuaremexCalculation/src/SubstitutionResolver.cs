@@ -91,8 +91,11 @@ public static class SubstitutionResolver
             if (project.FindItem(local) is { } item && ids.All(existing => existing.Id != item.Id))
                 ids.Add(item);
         // The usage's own item always comes first and appears only once.
-        if (project.FindItem(usage.ItemId) is { } own && ids.All(existing => existing.Id != own.Id))
+        if (project.FindItem(usage.ItemId) is { } own)
+        {
+            ids.RemoveAll(existing => existing.Id == own.Id);
             ids.Insert(0, own);
+        }
         return ids;
     }
 

@@ -56,7 +56,7 @@ namespace Quaremex.App
         });
 
         /// <summary>Редактирование имени: значение принимается при потере фокуса.</summary>
-        internal static readonly IDataTemplate NameEditTemplate = new FuncDataTemplate<object>((_, _) =>
+        internal static readonly IDataTemplate NameCellEditTemplate = new FuncDataTemplate<object>((_, _) =>
         {
             var editor = new TextBox();
             // The name reaches the source only when the editor loses focus, not on every

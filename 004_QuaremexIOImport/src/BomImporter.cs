@@ -102,9 +102,13 @@ public static class BomImporter
                 notes.Add(new ImportNote(line, Res.ImportLevelMismatch));
             }
 
+            var known = project.Items.Count;
             var item = Resolve(project, body[index], request.Mappings, notes, line);
             if (item.Name.Length == 0 && item.Code.Length == 0)
             {
+                // The blank item Resolve has just added leaves the catalogue again.
+                if (project.Items.Count > known)
+                    project.Items.Remove(item);
                 notes.Add(new ImportNote(line, Res.ImportNoCodeOrName));
                 continue;
             }

@@ -114,19 +114,23 @@ public static class ColumnDetector
             }
         }
 
+        ImportField best = ImportField.Ignore;
+        int longest = 0;
         foreach ((ImportField field, string[] names) in Synonyms)
         {
             // Example: "количество, шт" has no exact match but contains "количество", so it maps
-            // to Quantity unless a field enumerated earlier has a synonym inside it.
-            if (names.Any(name =>
-                normalised.StartsWith(name, StringComparison.Ordinal) ||
-                normalised.Contains(name, StringComparison.Ordinal)))
+            // to Quantity. The longest synonym inside the header wins, so "цена за единицу" is Price
+            // by "цена за ед" and not Unit by "ед"; on a tie the field enumerated first keeps it.
+            int length = names.Where(name => normalised.Contains(name, StringComparison.Ordinal))
+                .Select(name => name.Length).DefaultIfEmpty(0).Max();
+            if (length > longest)
             {
-                return field;
+                best = field;
+                longest = length;
             }
         }
 
-        return ImportField.Ignore;
+        return best;
     }
 
     /// <summary>

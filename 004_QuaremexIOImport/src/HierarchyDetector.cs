@@ -81,8 +81,11 @@ public static partial class HierarchyDetector
             var ints = numbers.Select(number => (int)number).ToList();
             // A named column is accepted without the tree-shape check below.
             if (named) return new HierarchyPlan(HierarchyMode.LevelColumn, column, -1, DetectionConfidence.High);
-            // Unnamed numeric column: accept only a genuine tree shape, not an arithmetic series.
+            // Unnamed numeric column: accept only a genuine tree shape under a blank header, not an
+            // arithmetic series such as running row numbers, nor another field's numbers.
             if (ints.Zip(ints.Skip(1), (previous, next) => next - previous <= 1).All(step => step)
+                && ints.Zip(ints.Skip(1), (previous, next) => next - previous <= 0).Any(step => step)
+                && string.IsNullOrWhiteSpace(Cell(headers, column))
                 && ints.Distinct().Count() > 1 && ints.Min() <= 1)
                 return new HierarchyPlan(HierarchyMode.LevelColumn, column, -1, DetectionConfidence.Medium);
         }
@@ -100,6 +103,10 @@ public static partial class HierarchyDetector
             if (!cells.All(cell => Outline().IsMatch(cell))) continue;
             // Without a dot, a plain running number column 1, 2, 3 would pass the regex.
             if (!cells.Any(cell => cell.Contains('.', StringComparison.Ordinal))) continue;
+            // Each dotted number hangs under the number before its last dot, which a decimal such
+            // as 0.5 or 12.75 beside whole numbers does not.
+            var numbers = cells.Select(cell => cell.TrimEnd('.')).ToHashSet();
+            if (!numbers.Where(number => number.Contains('.')).All(number => numbers.Contains(number[..number.LastIndexOf('.')]))) continue;
             var confidence = Matches(headers, column, OutlineHeaders)
                 ? DetectionConfidence.High : DetectionConfidence.Medium;
             return new HierarchyPlan(HierarchyMode.OutlineNumber, column, -1, confidence);

@@ -51,6 +51,15 @@ public sealed class CalculationTests
 
         project.Costing.OverheadBase = OverheadBase.DirectCost;
         Assert.Equal(159511.2192m, BomCalculator.Calculate(project).Cost.Overhead);
+
+        // A part with no price leaves a gap in the amount; an assembly with nothing under it needs none.
+        ByPrice(project, 41000m).Price = null;
+        var empty = new Item { Name = "Empty", Kind = ItemKind.Assembly };
+        project.Items.Add(empty);
+        project.Usages.Add(new Usage { ParentId = pump.Item.Id, ItemId = empty.Id });
+        var rows = BomCalculator.Calculate(project).Rows;
+        Assert.Contains(ColumnDefinition.AmountKey, rows.Single(row => row.Item.Id == body.Children[0].Item.Id).Incomplete);
+        Assert.DoesNotContain(ColumnDefinition.AmountKey, rows.Single(row => row.Item == empty).Incomplete);
     }
 
     [Theory]
@@ -94,6 +103,7 @@ public sealed class CalculationTests
     [InlineData("10 - 3 - 2", 5.0)]
     [InlineData("-2 * -3", 6.0)]
     [InlineData("a / 4", 2.5)]
+    [InlineData("a / rollup(a)", 0.5)]
     [InlineData("if(a > 5, a, 0)", 10.0)]
     [InlineData("IF(a <> 10, 1, 2)", 2.0)]
     [InlineData("min(a, 3, 7) + max(1, a)", 13.0)]

@@ -115,7 +115,7 @@ public sealed class ImportTests : IDisposable
         string path = Path.Combine(folder, "prices.csv");
         File.WriteAllLines(path, ["Code;Name;Price", "B1;Bolt;1", "N1;Nut;2"]);
         var project = new BomProject();
-        ImportFile(path, 0, project);
+        Assert.Equal(HierarchyMode.Flat, ImportFile(path, 0, project).Item1.Mode);
         int items = project.Items.Count;
 
         File.WriteAllLines(path, ["Code;Name;Price", "B1;Bolt;1,5", "N1;Nut;2"]);
@@ -135,10 +135,21 @@ public sealed class ImportTests : IDisposable
         var (_, result) = ImportFile(path, 0);
 
         Assert.Equal([2, 3, 4], result.Notes.Select(note => note.Row));
+        Assert.Equal(4, result.ItemsCreated);
         Assert.Contains("около 4 шт", result.Notes[0].Message);
         Assert.EndsWith(" 4", result.Notes[0].Message);
         Assert.Contains("furlongs", result.Notes[1].Message);
         Assert.Equal(["notes", " X1 Nut 4 шт  ", " X2 Washer 2 шт  ", " X3 Pin 3 шт  "], Lines(result));
+    }
+
+    [Theory]
+    [InlineData("", "1", "2", "3")]
+    [InlineData("Mass", "12", "5", "0.01")]
+    public void NumbersThatDescribeNoTreeLeaveTheRowsFlat(string header, string first, string second, string third)
+    {
+        IReadOnlyList<IReadOnlyList<string>> rows = [[header, "Name"], [first, "Pump"], [second, "Housing"], [third, "Bolt"]];
+
+        Assert.Equal(HierarchyMode.Flat, HierarchyDetector.Detect(rows, 0).Mode);
     }
 
     [Fact]

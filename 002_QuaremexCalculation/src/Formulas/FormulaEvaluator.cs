@@ -64,7 +64,8 @@ public sealed class FormulaEvaluator
 
         References = references;
 
-        // The trial parse reads every name and aggregate as zero, so no row is needed.
+        // The trial parse reads every name and aggregate as empty, so no row is needed and a
+        // division by a name is not taken for a division by zero.
         context = EmptyContext.Instance;
         position = 0;
         ParseComparison();
@@ -359,16 +360,16 @@ public sealed class FormulaEvaluator
     }
 
     /// <summary>
-    /// Stands in for a row during Compile; every name and aggregate reads as zero.
+    /// Stands in for a row during Compile; every name and aggregate reads as empty.
     /// </summary>
     private sealed class EmptyContext : IFormulaContext
     {
         public static EmptyContext Instance { get; } = new();
 
-        public decimal? Value(string name) => 0m;
+        public decimal? Value(string name) => null;
 
-        public decimal? SumChildren(string columnKey) => 0m;
+        public decimal? SumChildren(string columnKey) => null;
 
-        public decimal? Rollup(string columnKey) => 0m;
+        public decimal? Rollup(string columnKey) => null;
     }
 }

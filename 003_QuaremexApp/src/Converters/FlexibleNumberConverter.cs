@@ -60,8 +60,12 @@ public sealed class FlexibleNumberConverter : IValueConverter
 
         if (target == typeof(decimal)) return number;
         if (target == typeof(double)) return (double)number;
-        // Half away from zero: 2.5 gives 3 and -2.5 gives -3.
-        if (target == typeof(int)) return (int)decimal.Round(number, MidpointRounding.AwayFromZero);
+        // Half away from zero: 2.5 gives 3 and -2.5 gives -3. A number past the int range gives none.
+        if (target == typeof(int))
+        {
+            var whole = decimal.Round(number, MidpointRounding.AwayFromZero);
+            return whole is >= int.MinValue and <= int.MaxValue ? (int)whole : null;
+        }
         return System.Convert.ChangeType(number, target, culture);
     }
 }

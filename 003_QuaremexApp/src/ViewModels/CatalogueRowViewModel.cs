@@ -95,9 +95,11 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
 
     private void RestoreName()
     {
+        // The flag is put back as it was, so a restore inside the constructor keeps it held.
+        var wasLoading = loading;
         loading = true;
         Name = Item.Name;
-        loading = false;
+        loading = wasLoading;
     }
 
     /// <summary>
