@@ -83,8 +83,8 @@ public static partial class HierarchyDetector
             if (named) return new HierarchyPlan(HierarchyMode.LevelColumn, column, -1, DetectionConfidence.High);
             // Unnamed numeric column: accept only a genuine tree shape under a blank header, not an
             // arithmetic series such as running row numbers, nor another field's numbers.
-            if (ints.Zip(ints.Skip(1), (previous, next) => next - previous <= 1).All(step => step)
-                && ints.Zip(ints.Skip(1), (previous, next) => next - previous <= 0).Any(step => step)
+            var steps = ints.Zip(ints.Skip(1), (previous, next) => next - previous).ToList();
+            if (steps.All(step => step <= 1) && steps.Any(step => step <= 0)
                 && string.IsNullOrWhiteSpace(Cell(headers, column))
                 && ints.Distinct().Count() > 1 && ints.Min() <= 1)
                 return new HierarchyPlan(HierarchyMode.LevelColumn, column, -1, DetectionConfidence.Medium);
