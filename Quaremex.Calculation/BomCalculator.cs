@@ -236,15 +236,14 @@ public sealed class BomCalculator
             }
         }
 
-        var raw = RawValue(row.Item, column);
-        return raw ?? (column.EmptyAsZero ? 0 : null);
+        return RawValue(row.Item, column) ?? (column.EmptyAsZero ? 0 : null);
     }
 
-    /// <summary>Значение столбца у карточки, с переносом единиц для столбцов времени и цены.</summary>
+    /// <summary>Значение столбца у карточки, с пересчётом единиц для столбца времени.</summary>
     private static decimal? RawValue(Item item, ColumnDefinition column) => column.Key switch
     {
-        "price" => item.Price,
-        "time" => TimeInHours(item),
+        ColumnDefinition.PriceKey => item.Price,
+        ColumnDefinition.TimeKey => TimeInHours(item),
         _ => item.Values.TryGetValue(column.Key, out var value) ? value : null,
     };
 

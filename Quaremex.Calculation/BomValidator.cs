@@ -102,12 +102,12 @@ public static class BomValidator
         var index = new ProjectIndex(project);
         var visited = new HashSet<Guid>();
         // The walk is breadth-first. Visiting order does not change the result.
-        var stack = new Queue<Guid>();
-        stack.Enqueue(childId);
+        var queue = new Queue<Guid>();
+        queue.Enqueue(childId);
 
-        while (stack.Count > 0)
+        while (queue.Count > 0)
         {
-            var current = stack.Dequeue();
+            var current = queue.Dequeue();
             // Skipping visited nodes stops shared subassemblies being walked twice. It also ends
             // loops already present in the data.
             if (!visited.Add(current))
@@ -124,7 +124,7 @@ public static class BomValidator
 
             foreach (var edge in index.Children(current))
             {
-                stack.Enqueue(edge.ItemId);
+                queue.Enqueue(edge.ItemId);
             }
         }
 

@@ -15,7 +15,7 @@ public enum IssueKind
     /// <summary>A value has not been filled in.</summary>
     MissingValue = 3,
 
-    /// <summary>A value is in a unit the column is not meant to be filled in in.</summary>
+    /// <summary>A line is in a unit that does not convert to the unit of its item.</summary>
     UnitMismatch = 4,
 
     /// <summary>A group has no members.</summary>
@@ -24,13 +24,13 @@ public enum IssueKind
     /// <summary>The base of a group is not one of its members.</summary>
     BaseOutsideGroup = 6,
 
-    /// <summary>A group names an element that is not in it.</summary>
+    /// <summary>A line or a group names an element that is not in the project.</summary>
     MissingItem = 7,
 
-    /// <summary>A formula on a line or a rule does not parse.</summary>
+    /// <summary>A column's formula does not parse, or it refers to itself.</summary>
     BrokenFormula = 8,
 
-    /// <summary>Two columns, or two units, share an identifier.</summary>
+    /// <summary>Two elements share a code.</summary>
     DuplicateCode = 9,
 }
 
@@ -53,7 +53,7 @@ public enum SubstitutionOrigin
     /// <summary>Chosen for the line by the person who put the product together.</summary>
     UsageChoice = 1,
 
-    /// <summary>Left over from the group as it stands.</summary>
+    /// <summary>Chosen for the whole group in the scenario.</summary>
     GroupChoice = 2,
 
     /// <summary>Set by a rule of the group.</summary>

@@ -32,7 +32,7 @@ public static class CostCalculator
             }
 
             // Заполняется у любой строки, включая подсборку: могут быть часовые
-            // операции сборки на уровне узла и в листинах.
+            // операции сборки на уровне узла и в листьях.
             var rowHours = HoursOf(row);
             if (rowHours > 0m)
             {
@@ -46,7 +46,7 @@ public static class CostCalculator
                 continue;
             }
 
-            var amount = row.Value("amount");
+            var amount = row.Value(ColumnDefinition.AmountKey);
             if (!amount.HasValue)
             {
                 // Покупное изделие цены не требует: оно учитывается отдельно, целиком.

@@ -18,7 +18,7 @@ public sealed class ProjectIndex : IProjectLookup
         // Repeated ids keep the first entry in project order; ToDictionary alone would throw on a
         // duplicate key.
         items = project.Items.GroupBy(item => item.Id).ToDictionary(group => group.Key, group => group.First());
-        groups = project.Groups.GroupBy(item => item.Id).ToDictionary(group => group.Key, group => group.First());
+        groups = project.Groups.GroupBy(group => group.Id).ToDictionary(group => group.Key, group => group.First());
         // Sorting once here keeps Children cheap; OrderBy is stable, so usages with equal Order
         // keep project order.
         children = project.Usages.GroupBy(usage => usage.ParentId).ToDictionary(group => group.Key, group => group.OrderBy(usage => usage.Order).ToList());

@@ -3,9 +3,9 @@ using Quaremex.Domain;
 namespace Quaremex.Calculation;
 
 /// <summary>
-/// Substitution resolution rule. Sits as a layer above <see cref="ExplosionEngine"/> — doesn't modify it.
+/// Substitution resolution rule. Sits as a layer above <see cref="BomCalculator"/> — doesn't modify it.
 ///
-/// Rule order (spec §4.6): <br/>
+/// Rule order: <br/>
 /// 1. choice set for this usage in the scenario;<br/>
 /// 2. choice set for the group;<br/>
 /// 3. by group rule against alternatives;<br/>
@@ -57,8 +57,8 @@ public static class SubstitutionResolver
             if (ByRule(project, group) is { } byRule)
                 return Build(specified, byRule, group, SubstitutionOrigin.GroupRule);
 
-            if (project.FindItem(group.BaseItemId) is { } basic)
-                return Build(specified, basic, group, SubstitutionOrigin.GroupBase);
+            if (project.FindItem(group.BaseItemId) is { } baseItem)
+                return Build(specified, baseItem, group, SubstitutionOrigin.GroupBase);
         }
 
         // 5 — no group: the specified item itself.
@@ -72,7 +72,7 @@ public static class SubstitutionResolver
         ArgumentNullException.ThrowIfNull(usage);
 
         var group = (usage.GroupId ?? project.FindItem(usage.ItemId)?.GroupId) is { } groupId ? project.FindGroup(groupId) : null;
-        var ids = new List<Item>();
+        var candidates = new List<Item>();
         if (group is not null)
         {
             var specified = SpecifiedItem(project, usage, group);
@@ -83,20 +83,20 @@ public static class SubstitutionResolver
                     && specified is not null
                     && specified.Id != group.BaseItemId
                     && member.ItemId != specified.Id) continue;
-                else if (project.FindItem(member.ItemId) is { } item) ids.Add(item);
+                else if (project.FindItem(member.ItemId) is { } item) candidates.Add(item);
         }
 
         // Local substitutes are appended after group members, skipping any already listed.
         foreach (var local in usage.LocalSubstitutes)
-            if (project.FindItem(local) is { } item && ids.All(existing => existing.Id != item.Id))
-                ids.Add(item);
+            if (project.FindItem(local) is { } item && candidates.All(existing => existing.Id != item.Id))
+                candidates.Add(item);
         // The usage's own item always comes first and appears only once.
         if (project.FindItem(usage.ItemId) is { } own)
         {
-            ids.RemoveAll(existing => existing.Id == own.Id);
-            ids.Insert(0, own);
+            candidates.RemoveAll(existing => existing.Id == own.Id);
+            candidates.Insert(0, own);
         }
-        return ids;
+        return candidates;
     }
 
     private static Item? SpecifiedItem(IProjectLookup project, Usage usage, SubstitutionGroup? group)

@@ -62,7 +62,7 @@ public static class SummaryBuilder
             // Every row counts as a place, even one without an amount.
             places++;
 
-            var rowAmount = row.Value("amount");
+            var rowAmount = row.Value(ColumnDefinition.AmountKey);
             // Rows with amounts 10, none and 5 give amount 15, incomplete, 3 places. The amount
             // stays null only when no row had one.
             if (rowAmount is null)
