@@ -134,7 +134,7 @@ public partial class MainWindow : Window, IShellServices
     {
         var combo = new ComboBox();
         combo.Bind(ItemsControl.ItemsSourceProperty, new Binding("UnitCodes"));
-        // The selection shows only when Unit equals one of the AvailableUnits entries.
+        // The selection shows only when Unit equals one of the UnitCodes entries.
         combo.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Unit"));
         // Only string items match this template.
         combo.ItemTemplate = new FuncDataTemplate<string>((_, _) =>

@@ -42,7 +42,7 @@ public partial class MainWindow : Window, IShellServices
         // be gone or deselected, which EditNewRow checks.
         viewModel.RowEditRequested += (_, row) => Dispatcher.UIThread.Post(() => EditNewRow(row));
 
-        if (checkForUpdates) Opened += (_, _) => viewModel.Updates.LookQuietlyAsync();
+        if (checkForUpdates) Opened += (_, _) => viewModel.Updates.CheckQuietlyAsync();
         Closing += (_, _) => viewModel.SaveSession();
     }
 
@@ -62,8 +62,7 @@ public partial class MainWindow : Window, IShellServices
 
     private void OnRightButtonPressed(object? sender, PointerPressedEventArgs e)
     {
-        var point = e.GetCurrentPoint(this).Properties;
-        if (!point.IsRightButtonPressed) return;
+        if (!e.GetCurrentPoint(this).Properties.IsRightButtonPressed) return;
 
         var source = e.Source as Visual;
         switch (sender)
@@ -148,8 +147,7 @@ public partial class MainWindow : Window, IShellServices
 
     private void ShowHelp()
     {
-        var window = new HelpWindow();
-        window.ShowDialog(this);
+        new HelpWindow().ShowDialog(this);
     }
 
     // ---- IShellServices ----

@@ -27,7 +27,7 @@ public sealed class ColumnDefinition
 
     public Aggregation Aggregate { get; set; } = Aggregation.None;
 
-    /// <summary>Выражение по <see cref="FormulaEngine"/>; пусто для пользовательской колонки.</summary>
+    /// <summary>Выражение по <c>FormulaEvaluator</c>; пусто для пользовательской колонки.</summary>
     public string? Formula { get; set; }
 
     /// <summary>Пустая ячейка считается нулём, без ошибки.</summary>

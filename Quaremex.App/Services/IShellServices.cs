@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace Quaremex.App.Services;
 
 /// <summary>
-/// The handful of things the app needs from the shell around a Util window:
+/// The handful of things the app needs from the shell around an Avalonia window:
 /// the clipboard and native file / message dialogs.
 /// </summary>
 public interface IShellServices

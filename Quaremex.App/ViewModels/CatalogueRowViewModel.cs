@@ -69,8 +69,8 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
     private int places;
 
     /// <summary>
-    /// The number of decimal places a quantity of this item carries, or a
-    /// dash when it has none.
+    /// The number of places the item is used in, or a
+    /// dash when it is used nowhere.
     /// </summary>
     public string PlacesText => Places != 0
         ? Places.ToString(System.Globalization.CultureInfo.CurrentCulture)
@@ -80,7 +80,7 @@ public sealed partial class CatalogueRowViewModel : ObservableObject
     /// Shows the item's current code and name again when the row no longer
     /// matches them.
     /// </summary>
-    public void ShowRenaming()
+    public void RefreshCodeAndName()
     {
         // Edits store trimmed text, so the row is compared trimmed; the reset runs under the flag
         // and writes nothing back.

@@ -62,7 +62,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
     /// <summary>A detektorból összeállt terv — a felülírással együtt.</summary>
     private HierarchyPlan plan = HierarchyPlan.Flat;
 
-    /// <summary>Az összeállt megvezetés — előbb a felhasználó felülírásaival együtt.</summary>
+    /// <summary>Az összeállt terv — a felhasználó felülírásaival együtt.</summary>
     public HierarchyPlan Plan => plan with { Mode = Mode };
 
     /// <summary>Az aktuális párosítás — abból áll össze, amit a felhasználó a listán állított be.</summary>
@@ -135,7 +135,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Újraépíti az előnézetet. A felhasználó mezőre vátoztatásakor is meghívódik —
+    /// Újraépíti az előnézetet. A felhasználó mezőre változtatásakor is meghívódik —
     /// azonnal látszania kell, mi lesz az eredmény.
     /// </summary>
     public void Refresh()

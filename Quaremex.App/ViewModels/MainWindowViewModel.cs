@@ -186,7 +186,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		ScheduleAutosave();
 	}
 
-	/// <summary>Called from rows when a number, unit or Required flag changes.</summary>
+	/// <summary>Called from rows when a number, unit or position changes.</summary>
 	public void OnStructureValueChanged() => Schedule();
 
 	/// <summary>Called from catalogue rows after editing an item (code, name, unit, kind, or a catalogue column).</summary>
@@ -218,7 +218,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		var original = row.Usage!;
 		// Later siblings move down one place to make room. With orders 1, 2 and 3, duplicating 2
 		// turns 3 into 4, and the copy takes 3.
-		foreach (var sibling in Project.ChildrenOf(original.ParentId).Where(item => item.Order > original.Order))
+		foreach (var sibling in Project.ChildrenOf(original.ParentId).Where(usage => usage.Order > original.Order))
 			sibling.Order++;
 
 		var copy = original.Clone(Guid.NewGuid());
@@ -236,7 +236,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 
 		MarkTouched();
 		Recalculate();
-		SelectedRow = TreeRows.FirstOrDefault(item => item.Usage?.Id == copy.Id);
+		SelectedRow = TreeRows.FirstOrDefault(row => row.Usage?.Id == copy.Id);
 	}
 
 	[RelayCommand(CanExecute = nameof(CanChangeStructureRow))]
@@ -352,7 +352,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 
 	/// <summary>
 	/// Keeps collapsed subtrees with the node moved by Indent or Outdent. Paths identify
-	/// ancestors by item, so an ordinary recalculation can preserve this state.
+	/// ancestors by usage id, so an ordinary recalculation can preserve this state.
 	/// </summary>
 	private void MoveCollapsedPaths(TreePath from, TreePath to)
 	{
@@ -409,7 +409,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		Project.Items.Add(copy);
 		MarkTouched();
 		Recalculate();
-		SelectedCatalogueRow = Catalogue.FirstOrDefault(item => item.Item.Id == copy.Id);
+		SelectedCatalogueRow = Catalogue.FirstOrDefault(row => row.Item.Id == copy.Id);
 	}
 
 	[RelayCommand]
@@ -444,11 +444,11 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	private void AddGroup()
 	{
 		var group = new SubstitutionGroup { Name = Strings.NewGroup };
-		if (SelectedCatalogueRow is { } item)
+		if (SelectedCatalogueRow is { } row)
 		{
-			group.BaseItemId = item.Item.Id;
-			group.Members.Add(new GroupMember { ItemId = item.Item.Id });
-			item.Item.GroupId = group.Id;
+			group.BaseItemId = row.Item.Id;
+			group.Members.Add(new GroupMember { ItemId = row.Item.Id });
+			row.Item.GroupId = group.Id;
 		}
 
 		Project.Groups.Add(group);
@@ -460,21 +460,21 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	[RelayCommand]
 	private void AddGroupMember()
 	{
-		if (SelectedGroup is not { } view || SelectedCatalogueRow is not { } item)
+		if (SelectedGroup is not { } view || SelectedCatalogueRow is not { } row)
 		{
 			Status = Strings.ChooseGroupAndItem;
 			return;
 		}
-		if (view.Group.Contains(item.Item.Id))
+		if (view.Group.Contains(row.Item.Id))
 			return;
 
 		// A new member gets a priority equal to the old member count, which places it after the
 		// existing members.
-		view.Group.Members.Add(new GroupMember { ItemId = item.Item.Id, Priority = view.Group.Members.Count });
-		item.Item.GroupId = view.Group.Id;
+		view.Group.Members.Add(new GroupMember { ItemId = row.Item.Id, Priority = view.Group.Members.Count });
+		row.Item.GroupId = view.Group.Id;
 		// The first member added to a group with no base becomes its base.
 		if (view.Group.BaseItemId == Guid.Empty)
-			view.Group.BaseItemId = item.Item.Id;
+			view.Group.BaseItemId = row.Item.Id;
 		MarkTouched();
 		Recalculate();
 	}
@@ -501,17 +501,17 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	[RelayCommand]
 	private void RemoveGroup()
 	{
-		if (SelectedGroup is not { } group)
+		if (SelectedGroup is not { } view)
 			return;
 
 		var before = Project.Clone();
 		// References to the group are cleared from items and usages before it is removed, so that
 		// nothing points at a missing group.
-		foreach (var member in Project.Items.Where(item => item.GroupId == group.Group.Id))
+		foreach (var member in Project.Items.Where(item => item.GroupId == view.Group.Id))
 			member.GroupId = null;
-		foreach (var usage in Project.Usages.Where(usage => usage.GroupId == group.Group.Id))
+		foreach (var usage in Project.Usages.Where(usage => usage.GroupId == view.Group.Id))
 			usage.GroupId = null;
-		Project.Groups.Remove(group.Group);
+		Project.Groups.Remove(view.Group);
 		MarkTouched();
 		Recalculate();
 		RememberDeletion(before);
@@ -1029,7 +1029,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
 		{
 			foreach (var row in Catalogue)
 			{
-				row.ShowRenaming();
+				row.RefreshCodeAndName();
 				row.Places = places.GetValueOrDefault(row.Item.Id);
 				row.GroupName = row.Item.GroupId is { } groupId ? Project.FindGroup(groupId)?.Name ?? string.Empty : string.Empty;
 			}
@@ -1110,10 +1110,10 @@ public sealed partial class MainWindowViewModel : ObservableObject
 				?? Project.FindItem(group.BaseItemId);
 			// The difference between the current price and the price with the group's
 			// base variant.
-			var saving = selected is null
+			var delta = selected is null
 				? 0
 				: current - PriceWith(group, Project.FindItem(group.BaseItemId) ?? selected);
-			Choices.Add(new ChoiceViewModel(this, group, candidates, selected, saving));
+			Choices.Add(new ChoiceViewModel(this, group, candidates, selected, delta));
 		}
 
 		ColumnList.Clear();
@@ -1150,8 +1150,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 	private void RebuildCost()
 	{
 		CostLines.Clear();
-		foreach (var (line, value, row) in ExportModel.CostRows(Result.Cost, Project.Costing))
-			CostLines.Add(new CostLine(line, value, row));
+		foreach (var (label, value, isStrong) in ExportModel.CostRows(Result.Cost, Project.Costing))
+			CostLines.Add(new CostLine(label, value, isStrong));
 	}
 
 	/// <summary>Validation remarks followed by calculation notes.</summary>

@@ -3,13 +3,13 @@ using System;
 namespace Quaremex.App.ViewModels;
 
 /// <summary>
-/// The path of a project-tree node — the chain of acquired guids joined by
-/// <c>/</c>, e.g. <c>&lt;contract&gt;/&lt;section&gt;</c>. A node's path changes
-/// when one of its ancestors is re-identified (a copy) or re-parented (a drop).
+/// The path of a project-tree node — the chain of usage ids (a product's item id first) joined by
+/// <c>/</c>, e.g. <c>&lt;product&gt;/&lt;usage&gt;</c>. A node's path changes
+/// when one of its ancestors is re-parented (Indent or Outdent).
 /// </summary>
 public readonly struct TreePath : IEquatable<TreePath>
 {
-    /// <summary>The root path — the level that holds the contracts.</summary>
+    /// <summary>The root path — the level that holds the products.</summary>
     public static TreePath Root { get; } = new(string.Empty);
 
     /// <summary>
@@ -47,7 +47,7 @@ public readonly struct TreePath : IEquatable<TreePath>
 
     /// <summary>
     /// This path with the <paramref name="from"/> prefix replaced by
-    /// <paramref name="to"/> — the guid-level id map a copy or drop produces.
+    /// <paramref name="to"/> — the move that Indent or Outdent makes.
     /// </summary>
     public TreePath Rebase(TreePath from, TreePath to) =>
         IsWithin(from) ? new(to._value + _value[from._value.Length..]) : this;

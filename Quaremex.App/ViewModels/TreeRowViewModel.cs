@@ -29,10 +29,10 @@ public sealed partial class TreeRowViewModel : ObservableObject
     public TreePath Path { get; }
     public Usage? Usage { get; }
 
-    /// <summary>The item actually used on this line, the quaremextion's choice or a substitute.</summary>
+    /// <summary>The item actually used on this line, the specification's choice or a substitute.</summary>
     public Item Item { get; private set; } = null!;
 
-    /// <summary>The item the quaremextion names.</summary>
+    /// <summary>The item the specification names.</summary>
     public Item Specified { get; private set; } = null!;
 
     public ObservableCollection<Item> Variants { get; } = [];

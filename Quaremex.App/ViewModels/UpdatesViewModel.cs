@@ -34,7 +34,7 @@ public sealed partial class UpdatesViewModel : ObservableObject
     /// Background check: it only sets or clears Notice and shows no message. A failed check is
     /// logged and leaves Notice as it was.
     /// </summary>
-    public async Task LookQuietlyAsync()
+    public async Task CheckQuietlyAsync()
     {
         try
         {
@@ -110,7 +110,7 @@ public sealed partial class UpdatesViewModel : ObservableObject
     /// One client for every instance, built once with the program's name and version.
     /// </summary>
     private static readonly System.Net.Http.HttpClient Web =
-        TalneTraSite.CreateClient("Quaremex", AppInfo.Version);
+        TalneTraSite.CreateClient(AppInfo.Name, AppInfo.Version);
 
     private readonly ProgramUpdater updater;
 

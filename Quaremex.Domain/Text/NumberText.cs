@@ -28,7 +28,7 @@ public static partial class NumberText
     }
 
     /// <summary>
-    /// Null means empty or non-numeric text; callers here replace it with 1.
+    /// Null means empty or non-numeric text.
     /// </summary>
     public static decimal? ParseOrNull(string? text) => TryParse(text, out var value) ? value : null;
 

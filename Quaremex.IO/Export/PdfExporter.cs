@@ -17,19 +17,19 @@ public static class PdfExporter
         document.Info.Title = title;
         var pages = new Pages(document);
 
-        var values = project.Columns.Where(column => column.ShowInTree).ToList();
+        var treeColumns = project.Columns.Where(column => column.ShowInTree).ToList();
         pages.Section(title, Res.PdfSpecification);
         pages.Table(
             [
                 new(Res.HeaderCode, 1.3), new(Res.HeaderName, 3), new(Res.HeaderKind, 1.5),
                 new(Res.HeaderQuantity, 0.8, true), new(Res.HeaderUnit, 0.8), new(Res.HeaderRequired, 1.1, true),
-                new(Res.HeaderUsed, 1.8), .. values.Select(column => new Column(ExportModel.ColumnName(column), 1, true)),
+                new(Res.HeaderUsed, 1.8), .. treeColumns.Select(column => new Column(ExportModel.ColumnName(column), 1, true)),
             ],
             result.Rows.Select(row => (Cells: (IReadOnlyList<string>)
             [
                 row.Specified.Code, new string(' ', row.Level * 3) + row.Specified.Name, ExportModel.KindName(row.Specified.Kind),
                 ExportModel.Format(row.Usage?.Quantity, 3), ExportModel.LineUnit(row), ExportModel.Format(row.TotalQuantity, 3),
-                ExportModel.UsedItem(row), .. values.Select(column => ExportModel.Format(row.Value(column.Key), column.Precision)),
+                ExportModel.UsedItem(row), .. treeColumns.Select(column => ExportModel.Format(row.Value(column.Key), column.Precision)),
             ], Strong: row.Level == 0)));
 
         var columns = ExportModel.SummaryColumns(project).ToList();

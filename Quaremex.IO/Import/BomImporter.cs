@@ -214,13 +214,12 @@ public static class BomImporter
         var note = Value(row, mappings, ImportField.Note).Trim();
         if (note.Length > 0) item.Note = note;
 
-        decimal number = default;
         foreach (var mapping in mappings.Where(mapping => mapping.Field == ImportField.Custom && mapping.ColumnKey is not null))
         {
             var text = Cell(row, mapping.Index);
             // Numeric cells go to Values and other non-blank text to Texts. Blank cells change
             // neither.
-            if (NumberText.TryParse(text, out number))
+            if (NumberText.TryParse(text, out var number))
                 item.Values[mapping.ColumnKey!] = number;
             else if (text.Trim().Length > 0)
                 item.Texts[mapping.ColumnKey!] = text.Trim();

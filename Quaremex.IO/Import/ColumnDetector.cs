@@ -46,7 +46,7 @@ public static class ColumnDetector
         List<ColumnMapping> mapped = new();
         HashSet<ImportField> taken = new();
         HashSet<int> structural = new();
-        // Only outline and numbering plans reserve Column here, and a negative value means the
+        // Only level-column and outline-number plans reserve Column here, and a negative value means the
         // plan names no column, so nothing is reserved.
         if (plan.Mode is
             HierarchyMode.LevelColumn or

@@ -51,7 +51,7 @@ public static partial class HierarchyDetector
     {
         ArgumentNullException.ThrowIfNull(body);
         ArgumentNullException.ThrowIfNull(plan);
-        var raw = plan.Mode switch
+        return plan.Mode switch
         {
             HierarchyMode.LevelColumn =>
                 Normalise(body.Select(row => NumberText.ParseOrNull(Cell(row,plan.Column)) is { } n
@@ -62,7 +62,6 @@ public static partial class HierarchyDetector
             HierarchyMode.ParentChild => ParentChildLevels(body, plan),
             _ => body.Select(_ => 0).ToList()
         };
-        return raw;
     }
 
     private static HierarchyPlan? DetectLevelColumn(IReadOnlyList<string> headers,

@@ -115,7 +115,7 @@ public sealed class ImportTests : IDisposable
         string path = Path.Combine(folder, "prices.csv");
         File.WriteAllLines(path, ["Code;Name;Price", "B1;Bolt;1", "N1;Nut;2"]);
         var project = new BomProject();
-        Assert.Equal(HierarchyMode.Flat, ImportFile(path, 0, project).Item1.Mode);
+        Assert.Equal(HierarchyMode.Flat, ImportFile(path, 0, project).Plan.Mode);
         int items = project.Items.Count;
 
         File.WriteAllLines(path, ["Code;Name;Price", "B1;Bolt;1,5", "N1;Nut;2"]);
@@ -195,7 +195,7 @@ public sealed class ImportTests : IDisposable
     }
 
     /// <summary>The file import of MainWindowViewModel, with the custom column the wizard maps.</summary>
-    private static (HierarchyPlan, ImportResult) ImportFile(string path, int sheetIndex, BomProject? target = null)
+    private static (HierarchyPlan Plan, ImportResult Result) ImportFile(string path, int sheetIndex, BomProject? target = null)
     {
         var sheet = TableReader.Read(path)[sheetIndex];
         int header = ColumnDetector.DetectHeaderRow(sheet.Rows);

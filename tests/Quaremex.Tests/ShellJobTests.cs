@@ -67,7 +67,7 @@ public sealed class ShellJobTests
             TalneTraSite.CreateClient(AppInfo.Name, running), folder));
         try
         {
-            await updates.LookQuietlyAsync();
+            await updates.CheckQuietlyAsync();
             Assert.Equal(running == "1.1.0" ? null : string.Format(CultureInfo.CurrentCulture, Strings.VersionOut, "1.1.0"),
                 updates.Notice);
 
